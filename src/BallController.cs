@@ -192,6 +192,13 @@ public class BallController : MonoBehaviour
     
     private void PlaySplashyAnim(Transform part)
     {
+        // The mark goes on the point under the ball, which sits half a unit above the piece it hit.
+        Vector3 point = transform.position + new Vector3(0, -0.5f, 0);
+        splashyAnims[splashyAnimIndex].Play(point, mat.color, part);
+        temp = splashyParticles[splashyAnimIndex];
+        temp.transform.position = point;
+        temp.Play();
+        splashyAnimIndex = (splashyAnimIndex + 1) % splashyAnims.Count;
     }
 
     public void UnParentSplashyAnims()
