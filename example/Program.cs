@@ -33,9 +33,9 @@ public static class Example
         Engine.Clear(prefsFile);
         var rig = new GameObject("rig");
         var ball = Child("ball", rig.transform);
-        ball.transform.localPosition = new Vector3(0, 2, -2);
+        ball.transform.localPosition = new Vector3(0, 2, -3);
         ball.AddComponent<Rigidbody>();
-        ball.AddComponent<SphereCollider>().radius = 0.3f;
+        ball.AddComponent<SphereCollider>();
         ball.AddComponent<MeshRenderer>().sharedMaterial = new Material();
         var ballController = ball.AddComponent<BallController>();
         ballController.jumpAnim = ball.AddComponent<Animation>();
@@ -71,7 +71,7 @@ public static class Example
         gm.floors = Enumerable.Range(0, 20).Select(i => Floor(i < 4 ? 0 : 1 + (i - 4) / 4, i < 4 ? 0 : i % 3, gm)).ToList();
         gm.revivePrefab = Floor(0, 0, gm);
         gm.levelEndObj = Prefab("level end");
-        Piece(gm.levelEndObj.transform, "end", gm.safeMat, new Vector3(0, -2, 0), new Vector3(8, 4, 8));
+        Piece(gm.levelEndObj.transform, "end", gm.safeMat, new Vector3(0, -2, 0), new Vector3(10, 4, 10));
         gm.objects = new List<GameObject>();
 
         gm.gamepanel = Ui("game panel", null);
@@ -115,7 +115,7 @@ public static class Example
             if (slot == 5 || slot == 6)
                 continue;
             bool death = slot % 2 == 1 && slot / 2 < deaths;
-            var piece = Piece(floor.transform, death ? "death" : "safeFloor", death ? gm.deathMat : gm.safeMat, new Vector3(0, -0.5f, -2), new Vector3(1, 1, 2));
+            var piece = Piece(floor.transform, death ? "death" : "safeFloor", death ? gm.deathMat : gm.safeMat, new Vector3(0, -0.5f, -3), new Vector3(1.6f, 1, 2));
             piece.transform.localEulerAngles = new Vector3(0, slot * 30, 0);
             pieces.Add(piece);
         }
@@ -123,9 +123,9 @@ public static class Example
         {
             var mover = floor.AddComponent<MovingObject>();
             mover.type = moving;
-            mover.movingParts = new List<GameObject> { pieces[4] };
+            mover.movingParts = new List<GameObject> { pieces[3] };
         }
-        Piece(floor.transform, "scoreTrigger", gm.safeMat, new Vector3(0, -1.6f, 0), new Vector3(6, 0.2f, 6)).GetComponent<BoxCollider>().isTrigger = true;
+        Piece(floor.transform, "scoreTrigger", gm.safeMat, new Vector3(0, -1.6f, 0), new Vector3(7, 0.2f, 7)).GetComponent<BoxCollider>().isTrigger = true;
         return floor;
     }
 
@@ -248,8 +248,9 @@ public static class Example
         if (below.Count == 0)
             return "nothing";
         float nearest = below.Max(b => b.top);
-        var hit = below.FirstOrDefault(b => b.top > nearest - 0.01f && Flat(b.box.ClosestPoint(ball) - ball) < 0.001f).box;
-        return !hit ? "gap" : hit.tag == "safeFloor" ? "safe" : hit.tag;
+        // The nearest piece of that floor counts when the ball, half a unit round, would touch it.
+        var hit = below.Where(b => b.top > nearest - 0.01f).Select(b => b.box).OrderBy(b => Flat(b.ClosestPoint(ball) - ball)).First();
+        return Flat(hit.ClosestPoint(ball) - ball) >= 0.5f ? "gap" : hit.tag == "safeFloor" ? "safe" : hit.tag;
     }
 
     static float Flat(Vector3 v) => MathF.Sqrt(v.x * v.x + v.z * v.z);
