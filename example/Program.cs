@@ -170,13 +170,14 @@ public static class Example
     {
         var gm = GameManager.instance;
         var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        float px = 0;
+        bool number = words.Length == 2 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out px);
         switch (words.FirstOrDefault())
         {
-            case "wait" when words.Length == 2:
-                Wait(float.Parse(words[1], CultureInfo.InvariantCulture));
+            case "wait" when number:
+                Wait(px);
                 return "";
-            case "drag" when words.Length == 2:
-                float px = float.Parse(words[1], CultureInfo.InvariantCulture);
+            case "drag" when number:
                 Engine.Mouse(Vector3.zero, true, false);
                 Engine.Frame();
                 Engine.Mouse(new Vector3(px, 0, 0), false, false);
@@ -185,12 +186,12 @@ public static class Example
                 Engine.Frame();
                 return "";
             case "restart":
-                return Press(gm.endpanel, gm.clickedRestart, "restart");
+                return Press(gm.endpanel, gm.clickedRestart, "restart button");
             case "revive":
-                return Press(gm.reviveButton, gm.clickedRevive, "revive");
+                return Press(gm.reviveButton, gm.clickedRevive, "revive button");
             case "rate" when words.Length == 2 && new[] { "later", "no", "yes" }.Contains(words[1]):
                 int result = Array.IndexOf(new[] { "later", "no", "yes" }, words[1]) - 1;
-                return Press(RateUs.instance.RateUsPanel, () => RateUs.instance.OnRatePopUpClose(result), "rate " + words[1]);
+                return Press(RateUs.instance.RateUsPanel, () => RateUs.instance.OnRatePopUpClose(result), "rate prompt");
             default:
                 return "unknown command: " + line.Trim();
         }
@@ -205,7 +206,7 @@ public static class Example
     static string Press(GameObject button, Action click, string name)
     {
         if (!button.activeInHierarchy)
-            return "no " + name + " button shown";
+            return "no " + name + " shown";
         click();
         Engine.Frame();
         return "";
