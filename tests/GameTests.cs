@@ -293,40 +293,38 @@ public class GameTests
         Assert.True(gm.objects[19].activeSelf);
     }
 
+    /// <summary>Dies once in this launch, or first starts the next launch; tells whether the rate prompt came up.</summary>
+    bool PromptAtDeath(bool nextLaunch)
+    {
+        if (nextLaunch)
+            Example.Build(prefs);
+        Die();
+        return RateUs.instance.RateUsPanel.activeSelf;
+    }
+
     [Fact]
     public void RatePromptShowsPastTwoLaunchesAndYesOpensTheStore()
     {
         Load("gameOpenCount=2");
-        Die();
-        Assert.True(RateUs.instance.RateUsPanel.activeSelf && RateUs.instance.androidPopUp.activeSelf);
+        Assert.True(PromptAtDeath(false) && RateUs.instance.androidPopUp.activeSelf);
         Example.Command("rate yes");
         Assert.Contains("open https://", printed.ToString());
         Assert.False(RateUs.instance.RateUsPanel.activeSelf);
-        Example.Build(prefs);
-        Die();
-        Assert.False(RateUs.instance.RateUsPanel.activeSelf);
+        Assert.False(PromptAtDeath(true));
     }
 
     [Fact]
     public void RatePromptOnlyAtTheFirstDeathOfALaunchAndAgainAfterNoNotAfterLater()
     {
         Load("gameOpenCount=1");
-        Die();
-        Assert.False(RateUs.instance.RateUsPanel.activeSelf);
-        Example.Build(prefs);
-        Die();
-        Assert.True(RateUs.instance.RateUsPanel.activeSelf);
+        Assert.False(PromptAtDeath(false));
+        Assert.True(PromptAtDeath(true));
         Example.Command("rate no");
         Example.Command("restart");
-        Die();
-        Assert.False(RateUs.instance.RateUsPanel.activeSelf);
-        Example.Build(prefs);
-        Die();
-        Assert.True(RateUs.instance.RateUsPanel.activeSelf);
+        Assert.False(PromptAtDeath(false));
+        Assert.True(PromptAtDeath(true));
         Example.Command("rate later");
-        Example.Build(prefs);
-        Die();
-        Assert.False(RateUs.instance.RateUsPanel.activeSelf);
+        Assert.False(PromptAtDeath(true));
     }
 
     [Fact]
