@@ -189,8 +189,8 @@ public static class Example
                 return Press(gm.endpanel, gm.clickedRestart, "restart button");
             case "revive":
                 return Press(gm.reviveButton, gm.clickedRevive, "revive button");
-            case "rate" when words.Length == 2 && new[] { "later", "no", "yes" }.Contains(words[1]):
-                int result = Array.IndexOf(new[] { "later", "no", "yes" }, words[1]) - 1;
+            case "rate" when words.Length == 2 && Array.IndexOf(new[] { "later", "no", "yes" }, words[1]) is int choice && choice >= 0:
+                int result = choice - 1;
                 return Press(RateUs.instance.RateUsPanel, () => RateUs.instance.OnRatePopUpClose(result), "rate prompt");
             default:
                 return "unknown command: " + line.Trim();
@@ -250,8 +250,8 @@ public static class Example
             return "nothing";
         float nearest = below.Max(b => b.top);
         // The nearest piece of that floor counts when the ball, half a unit round, would touch it.
-        var hit = below.Where(b => b.top > nearest - 0.01f).Select(b => b.box).OrderBy(b => Flat(b.ClosestPoint(ball) - ball)).First();
-        return Flat(hit.ClosestPoint(ball) - ball) >= 0.5f ? "gap" : hit.tag == "safeFloor" ? "safe" : hit.tag;
+        var hit = below.Where(b => b.top > nearest - 0.01f).Select(b => (b.box, away: Flat(b.box.ClosestPoint(ball) - ball))).OrderBy(b => b.away).First();
+        return hit.away >= 0.5f ? "gap" : hit.box.tag == "safeFloor" ? "safe" : hit.box.tag;
     }
 
     static float Flat(Vector3 v) => MathF.Sqrt(v.x * v.x + v.z * v.z);
