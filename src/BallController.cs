@@ -90,7 +90,7 @@ public class BallController : MonoBehaviour
         {
             lost = true;
             stackCount = 0;
-            for (int i = 0; i < other.transform.parent.childCount; i++)
+            for (int i = other.transform.parent.childCount - 1; i >= 0; i--)
             {
                 // Each piece is recoloured to the ball's colour before it shrinks away.
                 other.transform.parent.GetChild(i).GetComponent<MeshRenderer>().material.color = GetComponent<MeshRenderer>().material.color;

@@ -90,10 +90,10 @@ public class GameManager : MonoBehaviour
         if (holding)
         {
             Vector3 fark = Input.mousePosition;
-            // The horizontal mouse change since last frame turns the tower; touchInitial is then
-            // moved up so each frame uses only its own change.
+            // The horizontal mouse change since last frame turns the tower 0.3 degrees a pixel at any
+            // frame rate; touchInitial is then moved up so each frame uses only its own change.
             float tempFark = -touchInitial.x + fark.x;
-            ballRotater.transform.Rotate(Vector3.up * tempFark * Time.deltaTime * 15f);
+            ballRotater.transform.Rotate(Vector3.up * tempFark * 0.3f);
             touchInitial = Input.mousePosition;
         }
     }
@@ -399,6 +399,7 @@ public class GameManager : MonoBehaviour
         tutorial.SetActive(true);
         gameState = GameState.ingame;
         endpanel.SetActive(false);
+        reviveButton.SetActive(false);
         BallController.instance.reset();
         // Restart clears the revive flag and score through initGame(false) and shows the tutorial
         // again.

@@ -8,6 +8,7 @@ using UnityEngine;
 public class ReviveButtonScript : MonoBehaviour {
 
     public GameObject text;
+    private Sequence s2;
     private void OnEnable()
     {
         int time = 5;
@@ -27,7 +28,7 @@ public class ReviveButtonScript : MonoBehaviour {
         // Six one-second loops plus the 0.5 s shrink keep the button up about 6.5 seconds.
         s1.SetLoops(6);
         
-        Sequence s2 = DOTween.Sequence();
+        s2 = DOTween.Sequence();
         s2.Append(s1);
         s2.Append(transform.DOScale(0f, 0.5f));
         s2.AppendCallback(() => { gameObject.SetActive(false); });
@@ -39,7 +40,7 @@ public class ReviveButtonScript : MonoBehaviour {
     private void OnDisable()
     {
         gameObject.SetActive(false);
-        // Kills every running DOTween tween in the game, not only this button's.
-        DOTween.Clear();
+        // Stops this button's countdown only, so showing it again starts a fresh one.
+        s2.Kill();
     }
 }

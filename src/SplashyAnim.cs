@@ -24,9 +24,10 @@ public class SplashyAnim : MonoBehaviour
 
     public void Play(Vector3 pos, Color _color, Transform parent)
     {
-        // Cancelling first means a reused mark restarts its 2.5 s timer instead of fading early
-        // from an older call.
+        // Cancelling first means a reused mark restarts its 2.5 s timer, and drops a fade already
+        // begun, instead of fading early from an older call.
         CancelInvoke();
+        mat.DOKill();
         Invoke("Unvisible",2.5f);
         
         _transform.localScale = Vector3.zero;

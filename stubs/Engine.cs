@@ -80,6 +80,7 @@ namespace UnityEngine
         internal List<Component> components = new List<Component>();
         public string tag = "Untagged";
         public bool activeSelf { get; internal set; } = true;
+        internal bool switching;
 
         public GameObject(string name)
         {
@@ -104,9 +105,10 @@ namespace UnityEngine
             return c;
         }
 
+        /// <summary>Ignored, as in the engine, while the object's activation is changing.</summary>
         public void SetActive(bool value)
         {
-            if (activeSelf == value)
+            if (activeSelf == value || switching)
                 return;
             bool was = activeInHierarchy;
             activeSelf = value;
@@ -252,6 +254,7 @@ namespace UnityEngine
 
         internal static void Switch(GameObject g, bool on)
         {
+            g.switching = true;
             foreach (var m in g.components.OfType<MonoBehaviour>().ToArray())
             {
                 if (on && !m.awoken)
@@ -264,6 +267,7 @@ namespace UnityEngine
             foreach (var c in g.transform.children.ToArray())
                 if (c.gameObject.activeSelf)
                     Switch(c.gameObject, on);
+            g.switching = false;
         }
 
         static void Starts()

@@ -17,7 +17,10 @@ namespace DG.Tweening
         internal Func<bool> alive = () => true;
         internal Action begin;
         internal Action<float> apply;
+        internal object target;
         bool begun;
+
+        public void Kill() => DOTween.running.Remove(this);
 
         /// <summary>Runs dt seconds more; gives the time left over once done, or -1 while running.</summary>
         internal virtual float Run(float dt)
@@ -133,8 +136,10 @@ namespace DG.Tweening
         public static Tween DOColor(this Material m, Color endValue, float duration)
         {
             var from = m.color;
-            return DOTween.Add(new Tween { duration = duration, begin = () => from = m.color, apply = k => m.color = Color.Lerp(from, endValue, k) });
+            return DOTween.Add(new Tween { target = m, duration = duration, begin = () => from = m.color, apply = k => m.color = Color.Lerp(from, endValue, k) });
         }
+
+        public static void DOKill(this Material m) => DOTween.running.RemoveAll(t => t.target == m);
 
         public static T SetEase<T>(this T t, Ease ease) where T : Tween
         {

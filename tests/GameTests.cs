@@ -239,7 +239,9 @@ public class GameTests
         var one = Object.Instantiate(gm.floors[4]).GetComponent<MovingObject>().movingParts[0].transform;
         var two = Object.Instantiate(gm.floors[5]).GetComponent<MovingObject>().movingParts[0].transform;
         float start1 = one.localEulerAngles.y, start2 = two.localEulerAngles.y;
-        foreach (var turn in new[] { 1, 0, 1 })
+        // The revive offer comes up and counts down meanwhile.
+        Die();
+        foreach (var turn in new[] { 0, 1, 0, 1, 0, 1, 0 })
         {
             Example.Wait(1);
             Assert.Equal(start1 - 30 * turn, one.localEulerAngles.y, 2);
