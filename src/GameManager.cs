@@ -89,11 +89,10 @@ public class GameManager : MonoBehaviour
 
         if (holding)
         {
-            Vector3 fark = Input.mousePosition;
             // The horizontal mouse change since last frame turns the tower 0.3 degrees a pixel at any
             // frame rate; touchInitial is then moved up so each frame uses only its own change.
-            float tempFark = -touchInitial.x + fark.x;
-            ballRotater.transform.Rotate(Vector3.up * tempFark * 0.3f);
+            float dragX = Input.mousePosition.x - touchInitial.x;
+            ballRotater.transform.Rotate(Vector3.up * dragX * 0.3f);
             touchInitial = Input.mousePosition;
         }
     }
