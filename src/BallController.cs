@@ -82,13 +82,13 @@ public class BallController : MonoBehaviour
         // Snaps the ball to half a unit above the contact point so the bounce always starts from
         // the same height over the floor.
         transform.localPosition = new Vector3(initpos.x, pos.y + 0.5f, initpos.z);
-        bool lost = false;
+        bool smashed = false;
 
         // Three or more floors passed in a row (stackCount 3 or more) smash the floor that was
         // hit, whatever its tag, including a death floor.
         if (stackCount > 2)
         {
-            lost = true;
+            smashed = true;
             stackCount = 0;
             for (int i = other.transform.parent.childCount - 1; i >= 0; i--)
             {
@@ -103,13 +103,13 @@ public class BallController : MonoBehaviour
             }
             
             // Waits 0.2 s, shrinks the floor to nothing over 0.4 s, then deactivates it.
-            Sequence enableMove = DOTween.Sequence();
-            enableMove.AppendInterval(.2f);
-            enableMove.Append(other.transform.parent.transform.DOScale(0f, 0.4f).SetEase(Ease.InOutSine));
-            enableMove.AppendCallback(() => { other.transform.parent.gameObject.SetActive(false); });
+            Sequence shrink = DOTween.Sequence();
+            shrink.AppendInterval(.2f);
+            shrink.Append(other.transform.parent.DOScale(0f, 0.4f).SetEase(Ease.InOutSine));
+            shrink.AppendCallback(() => { other.transform.parent.gameObject.SetActive(false); });
         }
 
-        if (lost)
+        if (smashed)
         {
             PlayBounceAnim();
             PlaySplashyAnim(other.transform);
