@@ -15,7 +15,7 @@ public class BallController : MonoBehaviour
     Rigidbody rb;
     private Vector3 initpos;
     public int stackCount;
-    int indexer;
+    int floorsPassed;
     public Animation jumpAnim;
     public List<SplashyAnim> splashyAnims;
     public List<ParticleSystem> splashyParticles;
@@ -27,16 +27,16 @@ public class BallController : MonoBehaviour
     /// Starts at 5 so the very first collision is never ignored by the 0.5 second bounce cooldown.
     /// </summary>
     private float hitCounter = 5f;
-    private bool deneme;
+    private bool logIdentifier;
     private int splashyAnimIndex;
-    private ParticleSystem temp;
+    private ParticleSystem splashyParticle;
 
     public bool active = true;
     
     // Use this for initialization
     void Start()
     {
-        if (deneme)
+        if (logIdentifier)
         {
             Debug.Log(Application.identifier);
         }
@@ -151,7 +151,7 @@ public class BallController : MonoBehaviour
                 // streak counts with stack 0.
                 GameManager.instance.increaseScore(stackCount);
                 stackCount++;
-                indexer++;
+                floorsPassed++;
             }
 
             
@@ -195,9 +195,9 @@ public class BallController : MonoBehaviour
         // The mark goes on the point under the ball, which sits half a unit above the piece it hit.
         Vector3 point = transform.position + new Vector3(0, -0.5f, 0);
         splashyAnims[splashyAnimIndex].Play(point, mat.color, part);
-        temp = splashyParticles[splashyAnimIndex];
-        temp.transform.position = point;
-        temp.Play();
+        splashyParticle = splashyParticles[splashyAnimIndex];
+        splashyParticle.transform.position = point;
+        splashyParticle.Play();
         splashyAnimIndex = (splashyAnimIndex + 1) % splashyAnims.Count;
     }
 
